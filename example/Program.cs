@@ -64,6 +64,20 @@ POE.Set_power_banks(h, slot, 0, 50f, 56f, 45f, 3);
 POE.Get_power_banks(h, slot, 0, ref available, ref maxV, ref minV, ref guard);
 POE.Get_total_power(h, slot, ref consumption, ref calculated, ref available, ref vmain, ref bank, ref banks);
 POE.Get_power_supply_voltage_current(h, slot, ref maxV, ref minV, ref maxCurrent);
-Console.WriteLine($"J8 total {consumption} W, calculated {calculated} W, available {available} W, bank {bank} of {banks}; supply {maxV}-{minV} V, {maxCurrent:F3} A");
+Console.WriteLine($"J8 total {consumption} W, calculated {calculated} W, available {available} W, bank {bank} of {banks}, guard {guard}; supply {maxV}-{minV} V, {maxCurrent:F3} A");
+
+byte[] reg = new byte[2], enable = new byte[2], parameters = new byte[2];
+MISC.Set_register_value(h, slot, 0x10, 0x1234);
+MISC.Set_register_value(h, slot, 0x11, 0xABCD);
+MISC.Get_register_value(h, slot, 0x10, reg);
+Console.Write($"J9 registers {Convert.ToHexString(reg)}");
+MISC.Get_register_value(h, slot, 0x11, reg);
+Console.WriteLine($" {Convert.ToHexString(reg)}");
+foreach (int port in new[] { 0, 2 })
+{
+    Interrupt.Set_interrupt_setting(h, slot, port, 1, (ushort)(0x100 + port));
+    Interrupt.Get_interrupt_setting(h, slot, port, enable, parameters);
+    Console.WriteLine($"J10 port {port} interrupt {Convert.ToHexString(enable)} {Convert.ToHexString(parameters)}, cleared {Interrupt.Clear_interrupt(h, slot, port)}");
+}
 
 Console.WriteLine($"J6 port 0 off: {POE.Set_POE_Port(h, slot, 0, 0, 0)}; J2 closed: {Sys.POE_Close(h, slot)}");

@@ -1,9 +1,7 @@
-/* Stand-in for IPOESDK.dll, the native SDK of the PoE card (a device's driver, which can't be had).
- * A plain simulation: each card, found by its slot value, keeps the state that callers set, and its
- * answers are computed from that state.
- * Buffers that callers pass: names and versions 128 bytes; SYS_CFG and SW_CFG CFG_SIZE (16) bytes
- * each; counter COUNTERS (2) bytes: times powered up, times overloaded, one byte each.
- * Power limits are in milliwatts; powers in watts, voltages in volts, currents in amperes. */
+/* Stand-in for IPOESDK.dll, the PoE card's native SDK (a device's driver, which can't be had): each
+ * card, found by its slot value, keeps what callers set and computes its answers from it.
+ * Callers' buffers: texts 128 bytes; SYS_CFG and SW_CFG 16 bytes each (CFG_SIZE); counter 2 bytes
+ * (COUNTERS): times powered up, times overloaded. Power limits in mW; power in W, V, A. */
 #include <stdbool.h>
 #include <stdint.h>
 #include <string.h>
@@ -75,13 +73,13 @@ static card_t *find(int slot)
     if (!(slot & 0x30000))
         return NULL;
     for (int i = 0; i < CARDS; i++)
-        if (cards[i].used && cards[i].slot == slot)
-            return &cards[i];
-    for (int i = 0; i < CARDS; i++)
-        if (!cards[i].used)
+        if (!cards[i].used || cards[i].slot == slot)
         {
-            cards[i].slot = slot;
-            power_on(&cards[i]);
+            if (!cards[i].used)
+            {
+                cards[i].slot = slot;
+                power_on(&cards[i]);
+            }
             return &cards[i];
         }
     return NULL;
@@ -222,7 +220,7 @@ int iPOE_Get_SYS_SW_config(void *h, int slot, uint8_t *sys_cfg, uint8_t *sw_cfg)
 }
 
 int iPOE_Get_PSE_status(void *h, int slot, uint8_t *mode, uint8_t *hw_type, float *temp, float *temp_alarm,
-                        uint8_t *chip_type, uint8_t *status1)
+        uint8_t *chip_type, uint8_t *status1)
 {
     CARD(-1);
     *mode = 1;
@@ -242,7 +240,7 @@ bool iPOE_Clear_PSE_Event(void *h, int slot)
 }
 
 int iPOE_Get_PSE_Event(void *h, int slot, uint8_t *ext_supply, uint8_t *over_temp, uint8_t *ovlo, uint8_t *uvlo,
-                       uint8_t *denied, uint8_t *fet_fail, uint8_t *thermal_shutdown)
+        uint8_t *denied, uint8_t *fet_fail, uint8_t *thermal_shutdown)
 {
     CARD(0);
     hot(c);
@@ -272,7 +270,7 @@ bool iPOE_Set_POE_Port_HiPower(void *h, int slot, uint32_t port, uint8_t hipw_mo
 }
 
 bool iPOE_Get_POE_Port_HiPower(void *h, int slot, uint32_t port, uint8_t *hipw_mode, float *cutoff,
-                               int *current_limit, int *hpstate)
+        int *current_limit, int *hpstate)
 {
     PORT;
     *hipw_mode = p->hipw_mode;
@@ -322,7 +320,7 @@ bool iPOE_Get_POE_port_priority(void *h, int slot, uint32_t port, uint8_t *prior
 }
 
 bool iPOE_Get_POE_port_Laststatus(void *h, int slot, uint32_t port, uint8_t *detect, uint8_t *poe_class,
-                                  uint8_t *force_power_en)
+        uint8_t *force_power_en)
 {
     PORT;
     *detect = 1;
@@ -333,7 +331,7 @@ bool iPOE_Get_POE_port_Laststatus(void *h, int slot, uint32_t port, uint8_t *det
 
 /* portstatus: 0 off, 1 powered, 2 powered by force, 3 powered and overloaded. */
 bool iPOE_Get_POE_port_status(void *h, int slot, uint32_t port, uint8_t *mode, uint8_t *en_dis, uint8_t *powered,
-                              uint8_t *power_good, uint8_t *portstatus, uint8_t *counter)
+        uint8_t *power_good, uint8_t *portstatus, uint8_t *counter)
 {
     PORT;
     *mode = p->mode;
@@ -345,7 +343,7 @@ bool iPOE_Get_POE_port_status(void *h, int slot, uint32_t port, uint8_t *mode, u
 }
 
 bool iPOE_Get_POE_port_power_measurements(void *h, int slot, uint32_t port, float *current, float *power,
-                                          float *voltage)
+        float *voltage)
 {
     PORT;
     *power = port_power(p, port);
@@ -355,7 +353,7 @@ bool iPOE_Get_POE_port_power_measurements(void *h, int slot, uint32_t port, floa
 }
 
 bool iPOE_Get_total_power(void *h, int slot, float *consumption, float *calculated, float *available,
-                          float *vmain, uint8_t *power_bank, uint8_t *bank_number)
+        float *vmain, uint8_t *power_bank, uint8_t *bank_number)
 {
     CARD(false);
     float used = 0, limits = 0;
@@ -424,12 +422,12 @@ bool iPOE_Clear_port_event_status(void *h, int slot, uint8_t pwr, uint8_t det, u
 }
 
 bool iPOE_Get_port_event_status(void *h, int slot, uint32_t port, uint8_t *power_change, uint8_t *power_good_change,
-                                uint8_t *detect_done, uint8_t *class_done, uint8_t *overload, uint8_t *underload,
-                                uint8_t *startup_fail, uint8_t *current_limit_timeout)
+        uint8_t *detect_done, uint8_t *class_done, uint8_t *overload, uint8_t *underload,
+        uint8_t *startup_fail, uint8_t *current_limit_timeout)
 {
     PORT;
     uint8_t *out[EVENTS] = { power_change, power_good_change, detect_done, class_done, overload, underload,
-                             startup_fail, current_limit_timeout };
+        startup_fail, current_limit_timeout };
     for (int i = 0; i < EVENTS; i++)
         *out[i] = p->event[i];
     return true;
