@@ -97,9 +97,10 @@ static card_t *open_card(int slot)
 /* The overTEMP event latches whenever the temperature is seen above the threshold. */
 static bool hot(card_t *c)
 {
-    if (BOARD_TEMP > c->temp_alarm)
+    bool above = BOARD_TEMP > c->temp_alarm;
+    if (above)
         c->over_temp = 1;
-    return BOARD_TEMP > c->temp_alarm;
+    return above;
 }
 
 static float port_power(const port_t *p, int port)
