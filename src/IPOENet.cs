@@ -33,7 +33,7 @@ namespace IPOENET
         /// </summary>
         public static int EBUS_SLOT(int islot)
         {
-            return (int)0x00010000 | islot;
+            return 0x00010000 | islot;
         }
         /// <summary>
         /// Sets bit 17 to mark the value as an SMBus slave address, so SMBUS_SLAVE_ADDR(0x40) gives
@@ -41,7 +41,7 @@ namespace IPOENET
         /// </summary>
         public static int SMBUS_SLAVE_ADDR(int iAddress)
         {
-            return (int)0x00020000 | iAddress;
+            return 0x00020000 | iAddress;
         }
         /// <summary>
         /// Tests only bit 16. A value that also has bit 17 set still counts as an EBus slot, so
