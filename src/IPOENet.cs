@@ -79,8 +79,7 @@ namespace IPOENET
         {
             byte[] tmp_ver = new byte[128];
             GetSDKVersion(tmp_ver);
-            string ver = StrConvert.WideString(tmp_ver);
-            return ver;
+            return StrConvert.WideString(tmp_ver);
         }
         /// <summary>
         /// Never returns null. If the native init fails, the returned name starts with
@@ -90,16 +89,13 @@ namespace IPOENET
         public static string POE_Init(IntPtr hobj, int slot)
         {
             byte[] name = new byte[128];
-            string tmp_s = null;
             if (POE_Init(hobj, slot, name) == true)
             {
-                tmp_s = StrConvert.WideString(name);
-                return tmp_s;
+                return StrConvert.WideString(name);
             }
             else
             {
-                tmp_s = StrConvert.WideString(name);
-                return "UnknowDevice_" + tmp_s;
+                return "UnknowDevice_" + StrConvert.WideString(name);
             }
         }
         /// <summary>
@@ -109,8 +105,7 @@ namespace IPOENET
         {
             byte[] ver = new byte[128];
             GetFirmwareVersion(hobj, slot, ver);
-            string sver = StrConvert.WideString(ver);
-            return sver;
+            return StrConvert.WideString(ver);
         }
     }
     class StrConvert
