@@ -10,7 +10,7 @@ namespace IPOENET.Tests
         private static readonly int slot = Sys.SMBUS_SLAVE_ADDR(0x40);
 
         [Fact]
-        public void Registers_J9()
+        public void Registers()
         {
             byte[] data = new byte[2];
             Assert.True(MISC.Set_register_value(h, slot, 0x12, 0xBEEF));
@@ -21,7 +21,7 @@ namespace IPOENET.Tests
         }
 
         [Fact]
-        public void Interrupts_J10()
+        public void Interrupts()
         {
             byte[] enable = new byte[2], parameters = new byte[2];
             Assert.True(Interrupt.Set_interrupt_setting(h, slot, 3, 1, 0x0102));

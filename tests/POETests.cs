@@ -31,14 +31,14 @@ namespace IPOENET.Tests
         }
 
         [Fact]
-        public void Versions_J1()
+        public void Versions()
         {
             Assert.NotEmpty(Sys.GetSDKVersion());
             Assert.Equal(typeof(Sys).Assembly.GetName().Version.ToString(), Sys.GetNetVersion());
         }
 
         [Fact]
-        public void CardSession_J2()
+        public void CardSession()
         {
             int slot = Open(1);
             Assert.NotEmpty(Sys.GetFirmwareVersion(h, slot));
@@ -63,7 +63,7 @@ namespace IPOENET.Tests
         }
 
         [Fact]
-        public void Watchdog_J4()
+        public void Watchdog()
         {
             int slot = Open(3);
             ushort enable = 0;
@@ -85,7 +85,7 @@ namespace IPOENET.Tests
         }
 
         [Fact]
-        public void PseController_J5()
+        public void PseController()
         {
             int slot = Open(4);
             byte mode = 0, hwType = 0, chipType = 0, status1 = 0;
@@ -110,7 +110,7 @@ namespace IPOENET.Tests
         }
 
         [Fact]
-        public void PortPowerControl_J6()
+        public void PortPowerControl()
         {
             int slot = Open(5);
             byte priority = 0, hiPower = 0, detect = 0, poeClass = 0, forced = 0;
@@ -131,7 +131,7 @@ namespace IPOENET.Tests
         }
 
         [Fact]
-        public void PortStatus_J7()
+        public void PortStatus()
         {
             int slot = Open(6);
             byte mode = 0, enabled = 0, powered = 0, good = 0, status = 0;
@@ -154,7 +154,7 @@ namespace IPOENET.Tests
         }
 
         [Fact]
-        public void PowerBudget_J8()
+        public void PowerBudget()
         {
             int slot = Open(7);
             float consumption = 0, calculated = 0, available = 0, vmain = 0, limit = 0, maxV = 0, minV = 0, maxCurrent = 0;

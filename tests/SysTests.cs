@@ -5,7 +5,7 @@ namespace IPOENET.Tests
     public class SysTests
     {
         [Fact]
-        public void SlotAddressing_J3()
+        public void SlotAddressing()
         {
             int ebus = Sys.EBUS_SLOT(3);
             int smbus = Sys.SMBUS_SLAVE_ADDR(0x40);
